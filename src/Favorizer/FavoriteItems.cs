@@ -36,7 +36,7 @@ namespace Favorizer
             get 
             { 
                 if (Parent != null)
-                    return System.IO.Path.Combine(Parent.RelativePath, Name);
+                    return (Parent.RelativePath + "\\" + Name).TrimStart('\\');
                 // The root contributes nothing, so a nested item gives "Folder\Site.url", the same
                 // form as the FavRegistry keys.
                 return string.Empty;

@@ -302,7 +302,8 @@ namespace Favorizer
 				        return false;
 				}
 			}
-			return true;
+			// A download cancelled at the last link is only seen here.
+			return !CheckCancelled();
 		}
 
 		private void DownloadIcon(FavoriteLink item)

@@ -15,7 +15,7 @@ namespace Favorizer
 		// Fields
 		private const string FAVORITES_ROOT = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MenuOrder\Favorites";
 		private StreamWriter sr; // for diagnostic output to file
-		private Hashtable registryGroups = new Hashtable();
+		private Hashtable registryGroups = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
 		// Constructors
 		public FavRegistry()
@@ -40,7 +40,7 @@ namespace Favorizer
 			// The key name includes the hive prefix, so the text after FAVORITES_ROOT is the
 			// folder path relative to the favorites root. The root itself gives an empty string,
 			// and GetSortOrder looks up top-level items under that empty key.
-			string relativePath = key.Name.Substring(key.Name.IndexOf(FAVORITES_ROOT) + FAVORITES_ROOT.Length);
+			string relativePath = key.Name.Substring(key.Name.IndexOf(FAVORITES_ROOT, StringComparison.OrdinalIgnoreCase) + FAVORITES_ROOT.Length);
 			if (relativePath.StartsWith(@"\")) 
 				relativePath = relativePath.Substring(1);
 			
