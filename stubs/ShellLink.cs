@@ -53,7 +53,7 @@ public class ShellLink : IShellLinkW, IPersistFile
 
 	public void GetPath(StringBuilder pszFile, int cchMaxPath, IntPtr pfd, SLGP_FLAGS fFlags)
 	{
-		pszFile.Append(m_Path.Length < cchMaxPath ? m_Path : m_Path.Substring(0, cchMaxPath - 1));
+		pszFile.Append(m_Path);
 	}
 
 	public void GetClassID(out Guid pClassID) { throw new NotSupportedException(); }

@@ -186,12 +186,12 @@ namespace Favorizer.Tests
 			return File.ReadAllText(_output);
 		}
 
-		private static void PumpUntil(Func<bool> done)
+		private void PumpUntil(Func<bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!done())
 			{
-				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "timed out: " + Application.OpenForms[0].Controls.Find("lblStatus", true)[0].Text);
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "timed out: " + Get<Label>("lblStatus").Text);
 				Application.DoEvents();
 				System.Threading.Thread.Sleep(10);
 			}
