@@ -41,7 +41,7 @@ public class WritableObject
 						foreach (object o in arr) 
 						{
 							sb.Append("\r\n");
-							sb.Append(o.ToString());
+							sb.Append(o == null ? "[null]" : o.ToString());
 						}
 					}
 				}

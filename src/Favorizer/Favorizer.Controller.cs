@@ -60,6 +60,7 @@ namespace Favorizer
             // GetValue expands REG_EXPAND_SZ variables by default, so the path can be used
             // directly.
             path = (string)Reg.GetValue("Favorites");
+            Reg.Close();
 
             // The root's Name is the full disk path, so children's Path resolves on disk while the
             // root's RelativePath stays empty.
@@ -111,8 +112,14 @@ namespace Favorizer
         public void WriteFile(string outputFile, Template template, FavoriteFolder root)
 		{
 			TextWriter tw = new StreamWriter(outputFile);
-			tw.Write(Template.ReplaceTemplateSection("folder", template.ToString(), OutputItems(root, template)));
-			tw.Close();
+			try
+			{
+				tw.Write(Template.ReplaceTemplateSection("folder", template.ToString(), OutputItems(root, template)));
+			}
+			finally
+			{
+				tw.Close();
+			}
 		}
 		#endregion
 
@@ -388,10 +395,15 @@ namespace Favorizer
                     if (!type.StartsWith("text")) 
                     {
                         FileStream localStream = new FileStream(filename, FileMode.Create);
-
-                        // save the data
-                        localStream.Write(iconData, 0, iconData.Length);
-                        localStream.Close();
+                        try
+                        {
+                            // save the data
+                            localStream.Write(iconData, 0, iconData.Length);
+                        }
+                        finally
+                        {
+                            localStream.Close();
+                        }
 
                         // set the name in the collection
                         item.iconFile = name;
@@ -415,8 +427,10 @@ namespace Favorizer
 			// Loads the PNGs as embedded resources named relative to Form1's namespace.
 			Bitmap bmp = new System.Drawing.Bitmap(typeof(Form1), GENERIC_LINK_NAME);
 			bmp.Save(Path.Combine(this._targetFolder, GENERIC_LINK_NAME));
+			bmp.Dispose();
 		    bmp = new System.Drawing.Bitmap(typeof(Form1), GENERIC_FOLDER_NAME);
             bmp.Save(Path.Combine(this._targetFolder, GENERIC_FOLDER_NAME));			
+            bmp.Dispose();
 		}
 
 		/// <summary>
@@ -471,14 +485,19 @@ namespace Favorizer
         #region Debug output
         public void WriteBinaryToFile()
 		{
-			// open favorites
+			// open favorites; a user who never reordered favorites has no such key
 			string sOrderKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MenuOrder\Favorites";
 			RegistryKey regUser = Registry.CurrentUser;
 			RegistryKey keyFavorites = regUser.OpenSubKey(sOrderKey);
 		
 			// Write
 			FavRegistry fr = new FavRegistry();
-            string binaryData = fr.GetBinary(keyFavorites);
+            string binaryData = string.Empty;
+            if (keyFavorites != null)
+            {
+                binaryData = fr.GetBinary(keyFavorites);
+                keyFavorites.Close();
+            }
 
             // Save to file
             int m = 0;

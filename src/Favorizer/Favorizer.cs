@@ -32,7 +32,9 @@ namespace Favorizer
 			RegistryKey rootFavorites = Registry.CurrentUser.OpenSubKey(FAVORITES_ROOT);
 			this.registryGroups.Clear();
 
-			LoadFavorites(rootFavorites);
+			// A user who never reordered favorites has no such key, and every item keeps 0.
+			if (rootFavorites != null)
+				LoadFavorites(rootFavorites);
 		}
 
 		private void LoadFavorites(RegistryKey key)
@@ -51,6 +53,7 @@ namespace Favorizer
 			string[] subKeys = key.GetSubKeyNames();
 			for(int i=0; i<subKeys.Length; i++) 
 				LoadFavorites(key.OpenSubKey(subKeys[i]));
+			key.Close();
 		}
 
 		public FavGroup LoadOrderForKey(RegistryKey folderKey)
@@ -60,10 +63,12 @@ namespace Favorizer
 
             try
             {
-                // If the key has no "Order" value, contents is null and creating the MemoryStream
-                // throws. With a diagnostic writer the error is logged and an empty or partial
-                // group is returned; without one it propagates.
+                // A key with no "Order" value gives no group, so its folder's items keep 0. Other
+                // errors are logged with a diagnostic writer, returning an empty or partial group;
+                // without one they propagate.
                 byte[] contents = (byte[])folderKey.GetValue("Order");
+                if (contents == null)
+                    return null;
 
                 // Unicode encoding makes ReadChar in LoadItem consume two bytes per character of
                 // the long name.
@@ -132,8 +137,8 @@ namespace Favorizer
 		}
 
 		/// <summary>
-		/// Recursive debug dump of each key's name and a hex view of its "Order" value. Every key
-		/// visited needs that binary value.
+		/// Recursive debug dump of each key's name and a hex view of its "Order" value. A key
+		/// without that value shows its name alone.
 		/// </summary>
 		public string GetBinary(RegistryKey folderKey)
 		{
@@ -146,7 +151,11 @@ namespace Favorizer
 
 			string[] subKeys = folderKey.GetSubKeyNames();
 			foreach (string subKey in subKeys) 
-				sb += GetBinary(folderKey.OpenSubKey(subKey));
+			{
+				RegistryKey key = folderKey.OpenSubKey(subKey);
+				sb += GetBinary(key);
+				key.Close();
+			}
 
 			return sb.ToString();
 		}
@@ -156,6 +165,8 @@ namespace Favorizer
 			System.Text.StringBuilder sb = new StringBuilder();
 
 			byte[] contents = (byte[]) key.GetValue("Order");
+			if (contents == null)
+				return string.Empty;
 			BinaryReader br = new BinaryReader(new MemoryStream(contents), System.Text.ASCIIEncoding.ASCII);
 
 			int colIndex = 0;

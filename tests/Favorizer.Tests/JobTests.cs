@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 // The tests share the registry and the window's message queue.
@@ -138,6 +139,7 @@ namespace Favorizer.Tests
 				Directory.Delete("C:", true);
 			Directory.CreateDirectory("C:/temp");
 			FavoritesSeed.WriteSample(_favorites, "http://localhost:1/", "http://localhost:2/");
+			Registry.CurrentUser.CreateSubKey(FavoritesSeed.ORDER_ROOT + @"\Unsorted").Close();
 
 			WhenDialogOpens(box => { });
 			Get<Button>("btnDumpBinary").PerformClick();
@@ -147,9 +149,18 @@ namespace Favorizer.Tests
 			string raw = File.ReadAllText("C:/temp/order-0.txt");
 			Assert.Contains(@"\menuorder\favorites" + "\r\n08 00 00 00  02 00 00 00 ........\r\n", raw.ToLower());
 			Assert.Contains(@"\menuorder\favorites\work" + "\r\n", raw.ToLower());
+			// A key without saved order shows its name alone.
+			Assert.Contains(@"\menuorder\favorites\unsorted" + "\r\n\r\n", raw.ToLower());
 			string parsed = File.ReadAllText("C:/temp/orderParsed-0.txt");
 			Assert.Contains("name     : Work folder.lnk", parsed);
 			Assert.Contains("count  : 2", parsed);
+
+			// With no saved order at all the dump is empty.
+			Registry.CurrentUser.DeleteSubKeyTree(FavoritesSeed.ORDER_ROOT);
+			File.Delete("C:/temp/order-0.txt");
+			WhenDialogOpens(box => { });
+			Get<Button>("btnDumpBinary").PerformClick();
+			Assert.Equal("", File.ReadAllText("C:/temp/order-0.txt"));
 		}
 
 		[Fact]
