@@ -12,21 +12,18 @@ namespace Favorizer
 	/// </summary>
 	public class FavRegistry
 	{
-		// Fields
 		private const string FAVORITES_ROOT = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MenuOrder\Favorites";
-		private StreamWriter sr; // for diagnostic output to file
+		private StreamWriter diagnosticStream; // for diagnostic output to file
 		private Hashtable registryGroups = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
-		// Constructors
 		public FavRegistry()
 		{
 		}
 		public FavRegistry(StreamWriter diagnosticStream)
 		{
-			this.sr = diagnosticStream;
+			this.diagnosticStream = diagnosticStream;
 		}
 
-		// Methods
 		public void LoadFavorites()
 		{
 			RegistryKey rootFavorites = Registry.CurrentUser.OpenSubKey(FAVORITES_ROOT);
@@ -87,10 +84,10 @@ namespace Favorizer
             }
             catch (Exception e)
             {
-                if (this.sr != null)
+                if (this.diagnosticStream != null)
                 {
-                    this.sr.WriteLine("");
-                    this.sr.WriteLine(e.ToString());
+                    this.diagnosticStream.WriteLine("");
+                    this.diagnosticStream.WriteLine(e.ToString());
                 }
                 else
                     throw;
@@ -129,7 +126,7 @@ namespace Favorizer
 				// Matching uses the file name on disk, such as "Site.url", and ignores case.
 				FavItem item = group[name];
 				if (item != null) 
-					sortOrder = group[name].rank;
+					sortOrder = item.rank;
 				else
 					sortOrder = 10000;  // very high
 			}
@@ -157,17 +154,17 @@ namespace Favorizer
 				key.Close();
 			}
 
-			return sb.ToString();
+			return sb;
 		}
 
 		private string GetFileText(RegistryKey key)
 		{
-			System.Text.StringBuilder sb = new StringBuilder();
+			StringBuilder sb = new StringBuilder();
 
 			byte[] contents = (byte[]) key.GetValue("Order");
 			if (contents == null)
 				return string.Empty;
-			BinaryReader br = new BinaryReader(new MemoryStream(contents), System.Text.ASCIIEncoding.ASCII);
+			BinaryReader br = new BinaryReader(new MemoryStream(contents), Encoding.ASCII);
 
 			int colIndex = 0;
 			string str = string.Empty;
@@ -223,8 +220,8 @@ namespace Favorizer
 			header.short4 = br.ReadInt16();		// unknown
 			header.count = br.ReadInt32();		// number of count of following items
 			
-			if (this.sr != null) 
-				this.sr.WriteLine(header.ToString());
+			if (this.diagnosticStream != null) 
+				this.diagnosticStream.WriteLine(header.ToString());
 			return header;
 		}
 		private FavItem LoadItem(BinaryReader br)
@@ -271,8 +268,8 @@ namespace Favorizer
 			item.int13 = br.ReadInt32();
 			item.int14 = br.ReadInt32();
 		
-			if (this.sr != null) 
-				this.sr.WriteLine(item.ToString());
+			if (this.diagnosticStream != null) 
+				this.diagnosticStream.WriteLine(item.ToString());
 			return item;
 		}
 	}
