@@ -47,8 +47,6 @@ namespace Favorizer
             _targetFolder = targetFolder;
             _EventStop = eventStop;
             _EventStopped = eventStopped;
-			
-			_root = null;
 		}
 
 		public void RunProcess()
@@ -93,8 +91,6 @@ namespace Favorizer
 
             _root = favFolder;
             _form.Invoke(_form._DelegateThreadFinished);
-
-            return;
 		}
 
         private bool CheckCancelled()
@@ -356,14 +352,14 @@ namespace Favorizer
                     WebRequest request = WebRequest.Create(url);
                     // Starting the request asynchronously lets the loop check for cancellation
                     // every 100 ms and cap the wait at about 4 seconds.
-                    IAsyncResult sr = request.BeginGetResponse(null, null);
-                    if (!sr.IsCompleted) 
+                    IAsyncResult asyncResult = request.BeginGetResponse(null, null);
+                    if (!asyncResult.IsCompleted) 
                     {
                         try
                         {
-                            while (!sr.IsCompleted && timeout > 0)
+                            while (!asyncResult.IsCompleted && timeout > 0)
                             {
-                                sr.AsyncWaitHandle.WaitOne(100, false);
+                                asyncResult.AsyncWaitHandle.WaitOne(100, false);
                                 timeout -= 100;
                                 if (CheckCancelled())
                                 {
@@ -385,7 +381,7 @@ namespace Favorizer
                         }
                     }
 
-                    response = request.EndGetResponse(sr);
+                    response = request.EndGetResponse(asyncResult);
                     byte[] iconData = ReadStreamData(response.GetResponseStream(), (int)response.ContentLength);
 
                     // store it
@@ -514,7 +510,6 @@ namespace Favorizer
             sw.Write(binaryData);
             sw.Close();
             MessageBox.Show(String.Format("Binary information output to: {0}", filename));
-		    return;
 		}
 
 	    public void WriteHexToFile()
@@ -547,7 +542,6 @@ namespace Favorizer
 
 			
 			MessageBox.Show(String.Format("Hex data output to: {0}", filename));
-            return;
 		}
 		#endregion
 	}
