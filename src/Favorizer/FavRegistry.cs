@@ -258,11 +258,11 @@ namespace Favorizer
 			item.name = string.Empty;
 			// The long name is two-byte characters up to a zero character, and it is the name
 			// GetSortOrder matches against.
-			c = (char)br.ReadChar();
+			c = br.ReadChar();
 			while(c != 0) 
 			{
 				item.name += c;
-				c = (char)br.ReadChar();
+				c = br.ReadChar();
 			}
 
 			item.int13 = br.ReadInt32();
